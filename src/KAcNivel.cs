@@ -3,10 +3,6 @@ using Midas;
 using KAcNivelBD.ServiceReference;
 using System;
 using System.ServiceModel;
-using System.Resources;
-using System.Security;
-using System.Security.Permissions;
-using System.Security.Principal;
 
 namespace KAcNivelBD
 {
@@ -61,7 +57,7 @@ namespace KAcNivelBD
                 }
                 else
                 {
-                    return (object)resp;
+                    return resp;
                 }
             }
             catch (FaultException err)
@@ -82,7 +78,7 @@ namespace KAcNivelBD
                 }
                 else
                 {
-                    return (object)resp;
+                    return resp;
                 }
             }
             catch (TimeoutException)
@@ -95,7 +91,7 @@ namespace KAcNivelBD
                 }
                 else
                 {
-                    return (object)resp;
+                    return resp;
                 }
             }
             catch (Exception err)
@@ -322,16 +318,16 @@ namespace KAcNivelBD
             {
                 if (((IClientChannel)com).State != CommunicationState.Opened)
                 {
-                    throw new System.Runtime.InteropServices.COMException(err.Message);
+                    throw new COMException(err.Message);
                 }
                 else
                 {
-                    throw new System.Runtime.InteropServices.COMException(err.Message);
+                    throw new COMException(err.Message);
                 }
             }
             catch (TimeoutException err)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = err.Message;
                 return 0;
             }
@@ -366,9 +362,9 @@ namespace KAcNivelBD
             {
                 throw new COMException(err.Message);
             }
-            catch (System.ServiceModel.CommunicationException err)
+            catch (CommunicationException err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + Message);
             }
             catch (TimeoutException err)
             {
@@ -379,7 +375,7 @@ namespace KAcNivelBD
                 throw new COMException(err.GetType().FullName + err.Message);
             }
         }
-        public System.DateTime BuscarFechaServidor()
+        public DateTime BuscarFechaServidor()
         {
             try
             {
@@ -418,11 +414,11 @@ namespace KAcNivelBD
             }
             catch (TimeoutException err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + err.Message);
+                throw new COMException(err.GetType().FullName + "  " + err.Message);
             }
         }
         public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
@@ -445,11 +441,11 @@ namespace KAcNivelBD
             }
             catch (TimeoutException err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + err.Message);
+                throw new COMException(err.GetType().FullName + "  " + err.Message);
             }
         }
         public int GenerarRMT(object pDataIN)
@@ -474,11 +470,11 @@ namespace KAcNivelBD
             }
             catch (TimeoutException err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + err.Message);
+                throw new COMException(err.GetType().FullName + "  " + err.Message);
             }
         }
         public void AsignaEmpresa(object pDataIN)
@@ -502,11 +498,11 @@ namespace KAcNivelBD
             }
             catch (TimeoutException err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + err.Message);
+                throw new COMException(err.GetType().FullName + "  " + err.Message);
             }
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
@@ -540,7 +536,7 @@ namespace KAcNivelBD
 
                 return resp;
             }
-            catch (System.TimeoutException)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 data_in = (object[])pDataIN;
@@ -553,7 +549,7 @@ namespace KAcNivelBD
             }
             catch (Exception err)
             {
-                throw new System.Runtime.InteropServices.COMException(err.GetType().FullName + "  " + err.Message);
+                throw new COMException(err.GetType().FullName + "  " + err.Message);
             }
         }
 
@@ -567,7 +563,7 @@ namespace KAcNivelBD
             // A non-zero login result stops the retry and passes the server's error text to COM.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
-                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+                throw new COMException(g_Txterror);
             }
         }
 
