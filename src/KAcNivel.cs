@@ -303,10 +303,8 @@ namespace KAcNivelBD
             {
                 // Kept before the cast so a reconnect can repeat exactly this login later.
                 g_data_in = p_data_in;
-                object[] data_in;
                 object[] data_out;
-                data_in = (object[])p_data_in;
-                int resp = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                int resp = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return resp;
             }
@@ -425,11 +423,9 @@ namespace KAcNivelBD
         {
             try
             {
-                object[] arrPrograma = (object[])pArrPrograma;
                 object[] outData;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out outData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out outData);
                 pDataOUT = outData;
-
             }
             catch (FaultException err)
             {
@@ -452,13 +448,7 @@ namespace KAcNivelBD
         {
             try
             {
-                object[] data_in;
-
-                data_in = (object[])pDataIN;
-
-                int resp = com.GenerarRMT(data_in);
-
-                return resp;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException err)
             {
@@ -481,12 +471,7 @@ namespace KAcNivelBD
         {
             try
             {
-                object[] data_in;
-
-                data_in = (object[])pDataIN;
-
-                com.AsignaEmpresa(data_in);
-
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException err)
             {
@@ -573,9 +558,7 @@ namespace KAcNivelBD
             g_valueB = valueB;
             // The wrapper is dropped once its channel has been taken; the previous channel is not
             // closed here.
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKAcNivelWCF> pro = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcNivelWCF>(valueA, valueB);
-            com = pro.Channel;
-
+            com = new KactusDiscovery.ServiceWrapper<IKAcNivelWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
