@@ -2,6 +2,7 @@ using System.Runtime.InteropServices;
 using Midas;
 using KAcNivelBD.ServiceReference;
 using System;
+using System.Diagnostics;
 using System.ServiceModel;
 
 namespace KAcNivelBD
@@ -44,6 +45,7 @@ namespace KAcNivelBD
             // call returns normally.
             object nOwnerData = OwnerData;
             object resp;
+            Stopwatch sent = Stopwatch.StartNew();
             try
             {
                 resp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out nErrorCount, ref nOwnerData);
@@ -80,6 +82,12 @@ namespace KAcNivelBD
                 {
                     return resp;
                 }
+            }
+            catch (TimeoutException err) when (sent.Elapsed >= ((IContextChannel)com).OperationTimeout)
+            {
+                // The server may have applied the delta already, so a call that ran out of time is
+                // not retried; a timeout that comes sooner is a dropped connection.
+                throw new COMException(err.GetType().FullName + Message);
             }
             catch (TimeoutException)
             {
@@ -295,7 +303,8 @@ namespace KAcNivelBD
             }
         }
         /// <summary>
-        /// A return of 0 means success; InicializaServer treats any other value as a failed login.
+        /// A return of 0 means success, and a login that times out returns -1 with the timeout's text;
+        /// InicializaServer treats any value but 0 as a failed login.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -327,7 +336,7 @@ namespace KAcNivelBD
             {
                 p_data_out = 0;
                 p_txtError = err.Message;
-                return 0;
+                return -1;
             }
             catch (Exception err)
             {
@@ -494,6 +503,7 @@ namespace KAcNivelBD
         {
             object[] data_in, data_out;
             int resp;
+            Stopwatch sent = Stopwatch.StartNew();
             try
             {
                 // The cast comes first, so a wrong input type falls into the last catch and is
@@ -520,6 +530,12 @@ namespace KAcNivelBD
                 pDataOUT = data_out;
 
                 return resp;
+            }
+            catch (TimeoutException err) when (sent.Elapsed >= ((IContextChannel)com).OperationTimeout)
+            {
+                // The server may have run the statement already, so a call that ran out of time is
+                // not retried; a timeout that comes sooner is a dropped connection.
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException)
             {
@@ -556,8 +572,12 @@ namespace KAcNivelBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The wrapper is dropped once its channel has been taken; the previous channel is not
-            // closed here.
+            // The previous channel is aborted, which ends its session; the wrapper is dropped once
+            // its channel has been taken.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<IKAcNivelWCF>(valueA, valueB).Channel;
         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KAcNivelBD;
 using KAcNivelServer;
 using Xunit;
@@ -29,6 +31,7 @@ namespace KAcNivelBD.Tests
             listener.Stop();
             host = Program.Start(address, "admin", "admin");
             bridge = Connect();
+            Sql("CREATE VIEW IF NOT EXISTS lento AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 15000000) SELECT count(*) FROM c");
         }
 
         private KAcNivel Connect()
@@ -71,6 +74,15 @@ namespace KAcNivelBD.Tests
             return (object[])bridge.AS_GetRecords(providerName, -1, out recsOut, 0, "", ref parameters, ref ownerData);
         }
 
+        /// <summary>
+        /// Sets how long the calls on the bridge's current channel wait for their answer; reading
+        /// the view lento takes seconds.
+        /// </summary>
+        private static void OperationTimeout(KAcNivel connected, double seconds)
+        {
+            ((IContextChannel)typeof(KAcNivel).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connected)).OperationTimeout = TimeSpan.FromSeconds(seconds);
+        }
+
         [Fact]
         public void ProgramLogin_RefusesAWrongPasswordAndTheBridgeFailsAfterDispose()
         {
@@ -82,6 +94,12 @@ namespace KAcNivelBD.Tests
             Assert.Equal("Usuario o clave incorrectos para admin", error);
             Assert.Equal(0, other.ProgramLogin(new object[] { "admin", "admin" }, out data, out error));
             Assert.Equal(new object[] { "admin" }, data);
+            OperationTimeout(other, 0.2);
+            Thread busy = new Thread(() => Sql("SELECT * FROM lento"));
+            busy.Start();
+            Thread.Sleep(300);
+            Assert.NotEqual(0, other.ProgramLogin(new object[] { "admin", "admin" }, out data, out error));
+            busy.Join();
             other.Dispose();
             Assert.Throws<COMException>(() => other.BuscarFechaServidor());
         }
@@ -112,6 +130,12 @@ namespace KAcNivelBD.Tests
             Assert.Equal(0, errorCount);
             Assert.Equal(new object[] { new object[] { 3 } }, bridge.AS_ApplyUpdates("escritos", new object[] { new object[] { 3 } }, -1, out errorCount, ref ownerData));
             Assert.Equal(1, errorCount);
+            Sql("CREATE TABLE lentos (codigo INTEGER); CREATE TRIGGER lentos_lento AFTER INSERT ON lentos BEGIN SELECT * FROM lento; END");
+            KAcNivel other = Connect();
+            OperationTimeout(other, 0.2);
+            Assert.Throws<COMException>(() => other.AS_ApplyUpdates("lentos", new object[] { new object[] { 1 } }, -1, out errorCount, ref ownerData));
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql("SELECT count(*) FROM lentos"));
+            other.Dispose();
             object parameters = new object[] { 9, "c" };
             bridge.AS_Execute("escritos", "INSERT INTO escritos VALUES (?, ?)", ref parameters, ref ownerData);
             Assert.Equal(new object[] { new object[] { 1L, "a" }, new object[] { 2L, "b" }, new object[] { 9L, "c" } }, Records("escritos"));
@@ -125,6 +149,12 @@ namespace KAcNivelBD.Tests
             string error;
             Assert.NotEqual(0, bridge.EjecutarSQL(new object[] { "SELEC 1" }, out rows, out error));
             Assert.Contains("syntax error", error);
+            Sql("CREATE TABLE una_vez (codigo INTEGER)");
+            KAcNivel other = Connect();
+            OperationTimeout(other, 0.2);
+            Assert.Throws<COMException>(() => other.EjecutarSQL(new object[] { "INSERT INTO una_vez VALUES (1); SELECT * FROM lento" }, out rows, out error));
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql("SELECT count(*) FROM una_vez"));
+            other.Dispose();
         }
 
         [Fact]
